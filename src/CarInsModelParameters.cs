@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using Rentador.Types;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using Rentador.Types.Excel;
+
+namespace Rentador.Vpms
+{
+    public class CarInsModelParameters : ModelParameters
+    {
+        public List<string> GetOfferDataModelPropertyPublicNameListForOutputPreprocessing()
+        {
+            return new List<string> { "Rendszam", "Alvazszam", "ElozoEsemenyekKodja", "Kirendeltseg",
+                                      "UgyfelAlairasDatum","Tulajdonos.AzonositoSzam",
+                                      "VanUzembentarto","Uzembentarto.AzonositoSzam", };
+        }
+
+        /// <summary>
+        /// The shared description loads first, then the product one: productNum 1 selects Kgfb and
+        /// any other value selects Casco. ModelHandler is created only after both loads.
+        /// </summary>
+        public CarInsModelParameters(int modelhandler, int productNum)
+            : base("")
+        {
+            XmlReader r = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream("Rentador.Vpms.CarInsuranceDescription.xml"));
+            LoadProperties(r);
+            r.Close();
+            r = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream("Rentador.Vpms." + (productNum == 1 ? "Kgfb" : "Casco") + "Description.xml"));
+            LoadProperties(r);
+            r.Close();
+            ModelHandler = new ModelHandler(modelhandler, this);
+        }
+
+        public override string ProductName
+        {
+            get
+            {
+                return "CarIns";
+            }
+        }
+    }
+}

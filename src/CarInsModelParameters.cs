@@ -3,11 +3,10 @@ using Rentador.Types;
 using System.IO;
 using System.Reflection;
 using System.Xml;
-using Rentador.Types.Excel;
 
 namespace Rentador.Vpms
 {
-    public class CarInsModelParameters : ModelParameters
+    public class CarInsModelParameters : ModelParameters, IModelParametersOfferData
     {
         public List<string> GetOfferDataModelPropertyPublicNameListForOutputPreprocessing()
         {

@@ -1021,7 +1021,7 @@ namespace Rentador.Vpms
         /// <summary>
         /// A null or empty text never ends with the character.
         /// </summary>
-        internal static bool EndsWith(string text, char lastChar)
+        internal static bool EndsWith(this string text, char lastChar)
         {
             int len = text == null ? 0 : text.Length;
             return len != 0 && text[len - 1] == lastChar;

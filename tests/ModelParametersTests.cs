@@ -7,6 +7,21 @@ namespace Rentador.Vpms.Tests
 {
     public class TestModelParameters : ModelParameters
     {
+        public TestModelParameters()
+        {
+        }
+
+        /// <summary>
+        /// Copies the embedded model to modelDirectoryName, as a model assembly does.
+        /// </summary>
+        public TestModelParameters(string modelDirectoryName)
+            : base(typeof(TestModelParameters).Assembly, "Rentador.Vpms.Tests", modelDirectoryName, "TestModel.vpm")
+        {
+            XmlDocument description = new XmlDocument();
+            description.LoadXml(ModelParametersTests.Description);
+            LoadProperties(description);
+        }
+
         public override string ProductName
         {
             get { return "Test"; }
@@ -15,11 +30,15 @@ namespace Rentador.Vpms.Tests
 
     public class ModelParametersTests
     {
-        private const string Description =
+        public const string Description =
             "<Model><Properties>" +
             "<Property Name='Dij' VpmsVariable='o_num_Dij' Type='Compute' />" +
             "<Property Name='Bonus' VpmsVariable='i_num_Bonus' Type='InputOnly' />" +
             "<Property Name='Fizetes' VpmsVariable='i_str_Fizetes' Type='Choice' />" +
+            "<Property Name='Rendszam' VpmsVariable='i_str_Rendszam' Type='InputOnly' />" +
+            "<Property Name='Kedvezmeny' VpmsVariable='o_num_Kedvezmeny' Type='Compute' />" +
+            "<Property Name='Hiba' VpmsVariable='o_num_Hiba' Type='Compute' />" +
+            "<Property Name='Torolt' VpmsVariable='o_num_Torolt' Type='Compute' />" +
             "</Properties></Model>";
 
         public static TestModelParameters Load()
@@ -50,7 +69,7 @@ namespace Rentador.Vpms.Tests
             Assert.Equal("(1)", postFix);
             Assert.Contains("Fizetes", parameters.GetPublicNames());
 
-            VpmsException unknown = Assert.ThrowsAny<VpmsException>(() => parameters.GetModelProperty("Nincs"));
+            VpmsException unknown = Assert.ThrowsAny<VpmsException>(() => parameters.GetModelProperty("Ismeretlen"));
             Assert.Equal("Undefined public name.", unknown.Message);
             Assert.Equal(string.Empty, parameters.GetPublicName("o_num_Nincs", false));
         }

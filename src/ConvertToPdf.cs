@@ -10,7 +10,8 @@ namespace Rentador.Document.Pdf
 {
     /// <summary>
     /// Turns an XML document into a PDF: the stylesheet XslFileName, relative to ImportRoot,
-    /// writes iText's own XML, which iTextSharp lays out. Fonts in FontRoot are registered when
+    /// writes iText's own XML, which iTextSharp lays out; image paths in it are relative to
+    /// ImportRoot too. Fonts in FontRoot are registered when
     /// that folder exists.
     /// </summary>
     public class ConvertToPdf : IDisposable
@@ -53,6 +54,12 @@ namespace Rentador.Document.Pdf
             using (XmlWriter writer = iTextXml.CreateNavigator().AppendChild())
             {
                 transform.Transform(xmlDocument, writer);
+            }
+
+            // Image paths are relative to ImportRoot, as the stylesheet is.
+            foreach (XmlElement image in iTextXml.GetElementsByTagName("image"))
+            {
+                image.SetAttribute("url", Path.GetFullPath(Path.Combine(importRoot, image.GetAttribute("url"))));
             }
 
             MemoryStream pdf = new MemoryStream();

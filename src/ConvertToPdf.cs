@@ -11,8 +11,7 @@ namespace Rentador.Document.Pdf
     /// <summary>
     /// Turns an XML document into a PDF: the stylesheet XslFileName, relative to ImportRoot,
     /// writes iText's own XML, which iTextSharp lays out; image paths in it are relative to
-    /// ImportRoot too. Fonts in FontRoot are registered when
-    /// that folder exists.
+    /// ImportRoot too. Fonts in FontRoot are registered when that folder exists.
     /// </summary>
     public class ConvertToPdf : IDisposable
     {

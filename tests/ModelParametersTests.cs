@@ -17,6 +17,11 @@ namespace Rentador.Vpms.Tests
         public TestModelParameters(string modelDirectoryName)
             : base(typeof(TestModelParameters).Assembly, "Rentador.Vpms.Tests", modelDirectoryName, "TestModel.vpm")
         {
+            LoadDescription();
+        }
+
+        public void LoadDescription()
+        {
             XmlDocument description = new XmlDocument();
             description.LoadXml(ModelParametersTests.Description);
             LoadProperties(description);
@@ -40,15 +45,6 @@ namespace Rentador.Vpms.Tests
             "<Property Name='Hiba' VpmsVariable='o_num_Hiba' Type='Compute' />" +
             "<Property Name='Torolt' VpmsVariable='o_num_Torolt' Type='Compute' />" +
             "</Properties></Model>";
-
-        public static TestModelParameters Load()
-        {
-            TestModelParameters parameters = new TestModelParameters();
-            XmlDocument description = new XmlDocument();
-            description.LoadXml(Description);
-            parameters.LoadProperties(description);
-            return parameters;
-        }
 
         [Fact]
         public void NamesMapBothWaysKeepingTheIndex()
@@ -77,7 +73,8 @@ namespace Rentador.Vpms.Tests
         [Fact]
         public void DependencyMapIsTypedByAttribute()
         {
-            TestModelParameters parameters = Load();
+            TestModelParameters parameters = new TestModelParameters();
+            parameters.LoadDescription();
             Assert.True(parameters.IsReadyToCompute(parameters.GetModelProperty("Dij")));
 
             XmlDocument map = new XmlDocument();

@@ -114,6 +114,7 @@ namespace Rentador.Vpms.Tests
                 int handle = Open("Casco.vpm");
                 setvar(handle, "i_str_Alvazszam", "a < b\u0001");
                 setvar(handle, "i_str_TulajdonosAzonositoSzam", "<b>12</b>");
+                setvar(handle, "i_str_Kirendeltseg", "DB");
                 ModelHandler handler = new CarInsModelParameters(handle, 0).ModelHandler;
                 XmlDocument data = new CarInsPdfGenerator().PrepareOfferInputs(handler);
 
@@ -122,7 +123,7 @@ namespace Rentador.Vpms.Tests
                 Assert.Equal("<b>12</b>", data.SelectSingleNode("//VALUE[@id='Tulajdonos.AzonositoSzam']").InnerXml);
                 Assert.Equal("Casco", data.SelectSingleNode("//VALUE[@id='o_str_TermekNev']").InnerText);
                 Assert.Equal(string.Empty, data.SelectSingleNode("//VALUE[@id='KgfbDij']").InnerText);
-                Assert.Equal("Budapest", data.SelectSingleNode("//DESC_VALUE[@id='Kirendeltseg']").InnerText);
+                Assert.Equal("Debrecen", data.SelectSingleNode("//DESC_VALUE[@id='Kirendeltseg']").InnerText);
                 Assert.Equal("no claims in the last five years", data.SelectSingleNode("//DESC_VALUE[@id='i_str_ElozoEsemenyekKodja']").InnerText);
 
                 XmlElement item = (XmlElement)data.SelectSingleNode("//CHOICE/ITEMS/ITEM[2]");

@@ -12,6 +12,8 @@
  *   name=!text    1, the rule's message text, no referenced name
  *   name=?other   1, empty message, "other" as the missing input's name
  *   undeclared    -1 and a message
+ * An undeclared "x.ValueText" answers 0 and the text of the item that "x.choice" lists for the
+ * current value of "x", when there is one.
  * setvar stores a value for a declared name (1) and refuses an undeclared one (0).
  * "name.choice=k1:text1;k2:text2" lists the items of choice "name"; "name.available=0" makes
  * available answer 0 for the attribute "name" (1 when the model says nothing).
@@ -76,6 +78,45 @@ static Entry *findSuffixed(Session *session, const char *name, const char *suffi
     return entry;
 }
 
+/* Copies the "key:text" item at the start of item; gives the next item, or NULL after the last. */
+static const char *splitItem(const char *item, char **key, char **text)
+{
+    size_t length = strcspn(item, ";");
+    const char *colon = memchr(item, ':', length);
+    *key = copyOf(item, colon == NULL ? length : (size_t)(colon - item));
+    *text = colon == NULL ? copyOf("", 0) : copyOf(colon + 1, length - (size_t)(colon + 1 - item));
+    return item[length] == ';' ? item + length + 1 : NULL;
+}
+
+/* For "x.ValueText": a copy of the text that "x.choice" lists for the value of "x", or NULL. */
+static char *valueText(Session *session, const char *name)
+{
+    static const char suffix[] = ".ValueText";
+    size_t length = strlen(name);
+    char *variable, *key, *text = NULL;
+    Entry *value, *list;
+    const char *item;
+    if (length < sizeof suffix || strcmp(name + length - (sizeof suffix - 1), suffix) != 0)
+        return NULL;
+    variable = copyOf(name, length - (sizeof suffix - 1));
+    value = find(session, variable);
+    list = findSuffixed(session, variable, ".choice");
+    free(variable);
+    if (value == NULL || value->value == NULL || list == NULL || list->value == NULL)
+        return NULL;
+    for (item = list->value; item != NULL && *item != '\0' && text == NULL;)
+    {
+        item = splitItem(item, &key, &text);
+        if (strcmp(key, value->value) != 0)
+        {
+            free(text);
+            text = NULL;
+        }
+        free(key);
+    }
+    return text;
+}
+
 static void setValue(Entry *entry, const char *value)
 {
     free(entry->value);
@@ -130,10 +171,18 @@ int setvar(int handle, const char *name, const char *value)
 int compute(int handle, const char *name, char *result, int resultSize,
             char *message, int messageSize, char *refName, int refNameSize)
 {
-    Entry *entry = find(sessionOf(handle), name);
+    Session *session = sessionOf(handle);
+    Entry *entry = find(session, name);
+    char *text;
     put(result, resultSize, "");
     put(message, messageSize, "");
     put(refName, refNameSize, "");
+    if (entry == NULL && (text = valueText(session, name)) != NULL)
+    {
+        put(result, resultSize, text);
+        free(text);
+        return 0;
+    }
     if (entry == NULL)
     {
         put(message, messageSize, "unknown attribute");
@@ -193,14 +242,12 @@ int choice(int handle, const char *context, const char *name, char *key, int key
         return 0;
     }
 
-    size_t length = strcspn(item, ";");
-    const char *colon = memchr(item, ':', length);
-    char *part = copyOf(item, colon == NULL ? length : (size_t)(colon - item));
-    put(key, keySize, part);
-    free(part);
-    part = colon == NULL ? copyOf("", 0) : copyOf(colon + 1, length - (size_t)(colon + 1 - item));
-    put(text, textSize, part);
-    free(part);
+    char *itemKey, *itemText;
+    splitItem(item, &itemKey, &itemText);
+    put(key, keySize, itemKey);
+    put(text, textSize, itemText);
+    free(itemKey);
+    free(itemText);
     session->choiceNext++;
     return 1;
 }

@@ -32,55 +32,60 @@ namespace Rentador.Vpms
             int returnValue = 1;
             assemblyPath = string.Empty;
             // The current directory is switched to the assembly folder because CreateDocument
-            // takes its font and import roots from it. The old directory is put back before
-            // returning.
+            // takes its font and import roots from it. The old directory is put back when it
+            // returns or throws.
             string oldCurDir = Directory.GetCurrentDirectory();
             assemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             Directory.SetCurrentDirectory(assemblyPath);
-            List<byte[]> byteP = new List<byte[]>();
-            // A negative handle skips that product. Casco is built first, so its pages come first
-            // in the merged file.
-            if (cascoHandle > -1)
+            try
             {
-                byte[] cascoPdf = CreateDocument(cascoHandle, 0, fileName);
-                if (cascoPdf == null)
-                    returnValue = 0;
-                else
-                    byteP.Add(cascoPdf);
-            }
-
-            // If Casco failed, KGFB is not built and no file is written.
-            if ((returnValue != 0) && kgfbHandle > -1)
-            {
-                byte[] kgfbPdf = CreateDocument(kgfbHandle, 1, fileName);
-                if (kgfbPdf == null)
-                    returnValue = 0;
-                else
-                    byteP.Add(kgfbPdf);
-            }
-
-            // With both handles negative the list is empty, so MergePdfForms returns null and the
-            // result is 0.
-            if (returnValue != 0)
-            {
-                byte[] writeStream = this.MergePdfForms(byteP);
-
-                if (writeStream != null)
+                List<byte[]> byteP = new List<byte[]>();
+                // A negative handle skips that product. Casco is built first, so its pages come first
+                // in the merged file.
+                if (cascoHandle > -1)
                 {
-                    // FileMode.Create replaces any existing file of that name.
-                    using (FileStream r = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                    byte[] cascoPdf = CreateDocument(cascoHandle, 0, fileName);
+                    if (cascoPdf == null)
+                        returnValue = 0;
+                    else
+                        byteP.Add(cascoPdf);
+                }
+
+                // If Casco failed, KGFB is not built and no file is written.
+                if ((returnValue != 0) && kgfbHandle > -1)
+                {
+                    byte[] kgfbPdf = CreateDocument(kgfbHandle, 1, fileName);
+                    if (kgfbPdf == null)
+                        returnValue = 0;
+                    else
+                        byteP.Add(kgfbPdf);
+                }
+
+                // With both handles negative the list is empty, so MergePdfForms returns null and the
+                // result is 0.
+                if (returnValue != 0)
+                {
+                    byte[] writeStream = this.MergePdfForms(byteP);
+
+                    if (writeStream != null)
                     {
-                        using (MemoryStream ms = new MemoryStream(writeStream))
+                        // FileMode.Create replaces any existing file of that name.
+                        using (FileStream r = new FileStream(fileName, FileMode.Create, FileAccess.Write))
                         {
-                            ms.WriteTo(r);
+                            using (MemoryStream ms = new MemoryStream(writeStream))
+                            {
+                                ms.WriteTo(r);
+                            }
                         }
                     }
+                    else
+                        returnValue = 0;
                 }
-                else
-                    returnValue = 0;
             }
-
-            Directory.SetCurrentDirectory(oldCurDir);
+            finally
+            {
+                Directory.SetCurrentDirectory(oldCurDir);
+            }
             return returnValue;
         }
 
@@ -242,7 +247,7 @@ namespace Rentador.Vpms
             // Names matching this pattern go to the model as they are, through ComputeVpms or
             // ChoiceDirect. Other names must be known to ModelParameters and go through Compute or
             // Choice.
-            string vpmsNameConvention = @"(f{1}_.*$)|(f[n]{1}_.*$)|([o,i,p]_.{1,3}_.*$)";
+            string vpmsNameConvention = @"^((f{1}_.*$)|(f[n]{1}_.*$)|([o,i,p]_.{1,3}_.*$))";
             // PrintProcessWork is "1" while the template nodes are filled, and it is set back to
             // "0" before the logo is looked up.
             modelHandler.SetAttribute("PrintProcessWork", "1");

@@ -23,6 +23,7 @@ namespace Rentador.Vpms
 		protected string lastMessage = string.Empty;
 		private int handler = 0;
 		private bool checkAttributeImmediately = false;
+		private bool ownsSession = false;
 
 		public ModelHandler(IModelParameters modelParameters)
 		{
@@ -44,12 +45,21 @@ namespace Rentador.Vpms
                 throw new VpmsException(string.Format(Resources.ModelFileOpenError, modelParameters.ModelFileName));
 			}
 
-            modelParameters.InitializeModel();
+            try
+            {
+                modelParameters.InitializeModel();
+            }
+            catch
+            {
+                DllImport_NativeMethods.CloseSession(handler);
+                throw;
+            }
+            ownsSession = true;
 		}
 
         /// <summary>
         /// Adopts an already open session handle instead of loading the model file, so the handle
-        /// is not checked here.
+        /// is not checked here, and Dispose leaves it open for its owner.
         /// </summary>
         public ModelHandler(int modelhandler, IModelParameters modelParameters)
 		{
@@ -61,11 +71,16 @@ namespace Rentador.Vpms
 		}
 
 		/// <summary>
-		/// Only detaches and disposes the parameters; the native session handle is not released
-		/// here.
+		/// Detaches and disposes the parameters, and closes the native session when this handler
+		/// opened it.
 		/// </summary>
 		public void Dispose()
 		{
+			if (ownsSession)
+			{
+				ownsSession = false;
+				DllImport_NativeMethods.CloseSession(handler);
+			}
 			ModelParameters = null;
 		}
 
@@ -185,7 +200,8 @@ namespace Rentador.Vpms
 
 		public void SetAttribute(ModelProperty modelProperty, Nullable<float> value)
 		{
-            SetAttributeCore(modelProperty, value == null ? null : value.ToString());
+            // The engine reads "." as decimal point, whatever the current culture.
+            SetAttributeCore(modelProperty, value == null ? null : value.Value.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public void SetAttribute(ModelProperty modelProperty, Nullable<bool> value)
@@ -489,13 +505,13 @@ namespace Rentador.Vpms
 					return result.ToString();
 
                 case -1:
-                    vpmsError.Code = (int)VpmsErrorCode.UndefinedModelValue;
+                    vpmsError.Code = (int)VpmsErrorCode.Compute;
                     vpmsError.Message = string.Format(Resources.ComputeError, message.ToString());
 					break;
 
                 case 1:
-                    vpmsMessageName.ToString();
-                    vpmsError.Code = (int)VpmsErrorCode.Compute;
+                    // As in ComputeDirect: a missing input names it, a failed rule does not.
+                    vpmsError.Code = vpmsMessageName.Length == 0 ? (int)VpmsErrorCode.Compute : (int)VpmsErrorCode.UndefinedModelValue;
                     vpmsError.Message = message.ToString();
 					break;
 			}

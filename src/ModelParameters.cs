@@ -827,7 +827,7 @@ namespace Rentador.Vpms
         {
             // The key uses base names, so all indexed forms of a pair share one cached answer even
             // when their index differs.
-            string key = modelProperty.VpmsNameBase + "_" + dependOnModelProperty.VpmsNameBase;
+            string key = modelProperty.VpmsNameBase + "|" + dependOnModelProperty.VpmsNameBase;
             bool result;
             if (!cacheForIsDependOn.TryGetValue(key, out result))
             {

@@ -80,9 +80,11 @@ namespace Rentador.Vpms
         public object Clone()
         {
             // The constructor re-derives base, postfix and index from vpmsName, and it resets
-            // ComputingDefault, so that value is copied afterwards.
+            // ComputingDefault, IndexFormat and Initialized, so those values are copied afterwards.
             ModelProperty mp = new ModelProperty(name, vpmsName, type, specialProperties);
             mp.computingDefault = this.computingDefault;
+            mp.indexFormat = this.indexFormat;
+            mp.initialized = this.initialized;
             return mp;
         }
 
@@ -161,9 +163,8 @@ namespace Rentador.Vpms
         public bool Equals(ModelProperty other)
         {
             if ((object)other == null) return false;
-            // Two properties count as equal when the hash codes built from name, vpmsName, index
-            // and type match.
-            return this.GetHashCode() == other.GetHashCode();
+            // Two properties count as equal when name, vpmsName, index and type match.
+            return name == other.name && vpmsName == other.vpmsName && index == other.index && type == other.type;
         }
     }
 }

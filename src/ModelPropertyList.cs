@@ -237,7 +237,7 @@ namespace Rentador.Vpms
         /// <returns>true if item is found in the collection; otherwise, false.</returns>
         public bool Contains(ModelProperty modelProperty)
         {
-            return bag.ContainsKey(modelProperty);
+            return modelProperty != null && bag.ContainsKey(modelProperty);
         }
 
         /// <summary>
@@ -285,8 +285,9 @@ namespace Rentador.Vpms
         public bool Remove(ModelProperty modelProperty)
         {
             // Only one occurrence leaves list, which matches the single decrement of the bag
-            // count.
-            RemoveFromBag(modelProperty);
+            // count. A null property is never in the bag.
+            if (modelProperty != null)
+                RemoveFromBag(modelProperty);
             return list.Remove(modelProperty);
         }
 

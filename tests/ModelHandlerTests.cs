@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Xml;
 using Rentador.Types;
 using Rentador.Vpms;
@@ -10,6 +12,9 @@ namespace Rentador.Vpms.Tests
 {
     public class ModelHandlerTests
     {
+        [DllImport("VpmsDl32.dll")]
+        private static extern int closesession(int handle);
+
         public static string NewFolder()
         {
             return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -29,6 +34,11 @@ namespace Rentador.Vpms.Tests
             float dij = 0;
             handler.Compute(ref dij, parameters.GetModelProperty("Dij"));
             Assert.Equal(12345.5f, dij);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("hu-HU");
+            handler.SetAttribute(parameters.GetModelProperty("Dij"), (float?)2.5f);
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal("2.5", handler.ComputeDirect("o_num_Dij"));
 
             handler.CheckAttributeImmediately = true;
             handler.SetAttribute(parameters.GetModelProperty("Rendszam"), "ABC");
@@ -75,9 +85,13 @@ namespace Rentador.Vpms.Tests
             Assert.Equal((int)VpmsErrorCode.UndefinedModelValue, missing.Details.Code);
             Assert.Equal("Kedvezmeny", missing.Details.SourceControlId);
             Assert.Equal("Bonus", missing.Details.RefControlId);
+            Assert.Null(handler.ComputeDirectWOE("o_num_Kedvezmeny"));
+            Assert.Equal((int)VpmsErrorCode.UndefinedModelValue, handler.ModelError.Code);
 
             VpmsModelException unknown = Assert.Throws<VpmsModelException>(() => handler.ComputeDirect("o_num_Torolt"));
             Assert.Equal("compute: unknown attribute", unknown.Details.Message);
+            Assert.Null(handler.ComputeDirectWOE("o_num_Torolt"));
+            Assert.Equal((int)VpmsErrorCode.Compute, handler.ModelError.Code);
             Assert.Equal(string.Empty, handler.Compute("Hiba"));
             Assert.Null(handler.ChoiceDirect("o_num_Dij"));
             Assert.Throws<VpmsModelException>(() => handler.IsRelevantAttributes("Dij", "Torolt"));
@@ -85,6 +99,11 @@ namespace Rentador.Vpms.Tests
 
             VpmsException noFile = Assert.Throws<VpmsException>(() => new ModelHandler(new TestModelParameters()));
             Assert.StartsWith("Model file not found:", noFile.Message);
+
+            // The handler opened the session, so Dispose closes it.
+            int handle = handler.Handler;
+            handler.Dispose();
+            Assert.Equal(0, closesession(handle));
         }
 
         [Fact]

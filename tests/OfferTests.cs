@@ -61,6 +61,20 @@ namespace Rentador.Vpms.Tests
             PdfReader offer = new PdfReader(file);
             Assert.Equal(1, offer.NumberOfPages);
             Assert.Contains("(KgfbDij: 41200)", PdfTests.PageText(offer, 1));
+
+            // An output folder that does not exist throws, and the current directory is put back.
+            string oldDirectory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            string tempDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                Assert.ThrowsAny<IOException>(() => new CarInsPdfGenerator().CreateOfferPdf(-1, Open("Kgfb.vpm"), Path.Combine(NewPdfName(), "offer.pdf")));
+                Assert.Equal(tempDirectory, Directory.GetCurrentDirectory());
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(oldDirectory);
+            }
         }
 
         [Fact]

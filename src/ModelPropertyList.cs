@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Rentador.Types;
 using System.Linq;
 
 namespace Rentador.Vpms
@@ -22,7 +21,7 @@ namespace Rentador.Vpms
         /// These VPMS names are known only to ContainsVpmsName. They never enter list or bag, and
         /// they do not change Count.
         /// </summary>
-        private readonly Rentador.Types.HashSet<string> otherVpmsProperties = new Rentador.Types.HashSet<string>();
+        private readonly HashSet<string> otherVpmsProperties = new HashSet<string>();
 
 
         /// <summary>
@@ -35,7 +34,7 @@ namespace Rentador.Vpms
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="capacity">As on original list and ValueMap constructor.</param>
+        /// <param name="capacity">Initial capacity of the list and the bag.</param>
         public ModelPropertyList(int capacity)
         {
             // Field initializers run first, and a readonly field may still be assigned in a

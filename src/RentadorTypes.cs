@@ -48,8 +48,4 @@ namespace Rentador.Types
             get { return new ChoiceItemList(); }
         }
     }
-
-    public class HashSet<T> : System.Collections.Generic.HashSet<T>
-    {
-    }
 }

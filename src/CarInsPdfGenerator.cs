@@ -39,7 +39,7 @@ namespace Rentador.Vpms
             Directory.SetCurrentDirectory(assemblyPath);
             try
             {
-                List<byte[]> byteP = new List<byte[]>();
+                List<byte[]> offerPdfs = new List<byte[]>();
                 // A negative handle skips that product. Casco is built first, so its pages come first
                 // in the merged file.
                 if (cascoHandle > -1)
@@ -48,7 +48,7 @@ namespace Rentador.Vpms
                     if (cascoPdf == null)
                         returnValue = 0;
                     else
-                        byteP.Add(cascoPdf);
+                        offerPdfs.Add(cascoPdf);
                 }
 
                 // If Casco failed, KGFB is not built and no file is written.
@@ -58,21 +58,21 @@ namespace Rentador.Vpms
                     if (kgfbPdf == null)
                         returnValue = 0;
                     else
-                        byteP.Add(kgfbPdf);
+                        offerPdfs.Add(kgfbPdf);
                 }
 
                 // With both handles negative the list is empty, so MergePdfForms returns null and the
                 // result is 0.
                 if (returnValue != 0)
                 {
-                    byte[] writeStream = this.MergePdfForms(byteP);
+                    byte[] mergedPdf = this.MergePdfForms(offerPdfs);
 
-                    if (writeStream != null)
+                    if (mergedPdf != null)
                     {
                         // FileMode.Create replaces any existing file of that name.
                         using (FileStream r = new FileStream(fileName, FileMode.Create, FileAccess.Write))
                         {
-                            using (MemoryStream ms = new MemoryStream(writeStream))
+                            using (MemoryStream ms = new MemoryStream(mergedPdf))
                             {
                                 ms.WriteTo(r);
                             }
@@ -91,20 +91,19 @@ namespace Rentador.Vpms
 
 
         /// <summary>
-        /// isKgfb is passed on as the product number: 1 loads the KGFB description and any other
-        /// value loads Casco. Any exception is logged and shown, and null is returned, which the
-        /// caller treats as failure.
+        /// productNum 1 loads the KGFB description and any other value loads Casco. Any exception
+        /// is logged and shown, and null is returned, which the caller treats as failure.
         /// </summary>
-        private byte[] CreateDocument(int modellHandle, int isKgfb, string fileName)
+        private byte[] CreateDocument(int modelHandle, int productNum, string fileName)
         {
-            byte[] memoryStream = null;
+            byte[] pdf = null;
 
             try
             {
-                using (CarInsModelParameters modelParameters = new CarInsModelParameters(modellHandle, isKgfb))
+                using (CarInsModelParameters modelParameters = new CarInsModelParameters(modelHandle, productNum))
                 {
-                    XmlDocument ido2pdf = PrepareOfferInputs(modelParameters.ModelHandler);
-                    string styleFrr = modelParameters.ModelHandler.ComputeVpms("f_GetPDFCreatorXslName");
+                    XmlDocument offerInputs = PrepareOfferInputs(modelParameters.ModelHandler);
+                    string xslFileName = modelParameters.ModelHandler.ComputeVpms("f_GetPDFCreatorXslName");
 
                     using (ConvertToPdf pdfConvert = new ConvertToPdf())
                     {
@@ -112,15 +111,15 @@ namespace Rentador.Vpms
                         // the assembly folder.
                         pdfConvert.FontRoot = Path.Combine(Directory.GetCurrentDirectory(), "fonts");
                         pdfConvert.ImportRoot = Directory.GetCurrentDirectory();
-                        pdfConvert.XslFileName = styleFrr;
+                        pdfConvert.XslFileName = xslFileName;
 
-                        using (MemoryStream writeStream = pdfConvert.CreatePdfFromXmlV2(ido2pdf))
+                        using (MemoryStream writeStream = pdfConvert.CreatePdfFromXmlV2(offerInputs))
                         {
-                            memoryStream = writeStream.ToArray();
+                            pdf = writeStream.ToArray();
                             writeStream.Close();
                         }
                     }
-                    ido2pdf = null;
+                    offerInputs = null;
                 }
             }
             catch (Exception e)
@@ -128,7 +127,7 @@ namespace Rentador.Vpms
                 // Only the message is recorded, not the stack trace or inner exceptions.
                 WriteLog(fileName, e.Message);
             }
-            return memoryStream;
+            return pdf;
         }
 
         /// <summary>
@@ -262,10 +261,10 @@ namespace Rentador.Vpms
                 reader.Close();
             }
 
-            string regulaName, vpmsName, result;
+            string postFix, vpmsName, result;
             foreach (XmlNode valueNode in inputDocumentToPdf.SelectNodes("//VALUE | //DESC_VALUE"))
             {
-                regulaName = string.Empty;
+                postFix = string.Empty;
                 // The name is taken from the first attribute, whatever it is called. A node
                 // without attributes throws, and the whole document fails.
                 vpmsName = valueNode.Attributes[0].Value;
@@ -273,8 +272,8 @@ namespace Rentador.Vpms
                 // try to find the input parameter, if not found set input parameter to empty
                 if (!System.Text.RegularExpressions.Regex.IsMatch(vpmsName, vpmsNameConvention, System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                 {
-                    if (!modelHandler.ModelParameters.Contains(vpmsName, out regulaName) &&
-                        !modelHandler.ModelParameters.Contains(vpmsName, out regulaName))
+                    if (!modelHandler.ModelParameters.Contains(vpmsName, out postFix) &&
+                        !modelHandler.ModelParameters.Contains(vpmsName, out postFix))
                     {
                         // An unknown name leaves the node's template content as it is.
                         vpmsName = null;
@@ -325,7 +324,7 @@ namespace Rentador.Vpms
             Rentador.Types.ChoiceItemList choice;
             foreach (XmlNode choiceNode in inputDocumentToPdf.SelectNodes("//CHOICE | //VALUE_FROM_CHOICE"))
             {
-                regulaName = string.Empty;
+                postFix = string.Empty;
                 string parenthesis = null;
                 string calcFieldName = null;
                 // A choice node without an "id" attribute throws here.
@@ -336,8 +335,8 @@ namespace Rentador.Vpms
 
                 if ((!System.Text.RegularExpressions.Regex.IsMatch(vpmsName, vpmsNameConvention, System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
                 {
-                    if (!modelHandler.ModelParameters.Contains(vpmsName, out regulaName) &&
-                        !modelHandler.ModelParameters.Contains(vpmsName, out regulaName))
+                    if (!modelHandler.ModelParameters.Contains(vpmsName, out postFix) &&
+                        !modelHandler.ModelParameters.Contains(vpmsName, out postFix))
                     {
                         vpmsName = null;
                     }
@@ -359,8 +358,8 @@ namespace Rentador.Vpms
                             calcFieldName = calcFieldName.Substring(0, calcFieldName.Length - 2);
                         }
                         if (!System.Text.RegularExpressions.Regex.IsMatch(calcFieldName, vpmsNameConvention, System.Text.RegularExpressions.RegexOptions.IgnoreCase) &&
-                            !modelHandler.ModelParameters.Contains(calcFieldName, out regulaName) &&
-                            !modelHandler.ModelParameters.Contains(calcFieldName, out regulaName))
+                            !modelHandler.ModelParameters.Contains(calcFieldName, out postFix) &&
+                            !modelHandler.ModelParameters.Contains(calcFieldName, out postFix))
                         {
                             calcFieldName = null;
                         }
@@ -405,18 +404,18 @@ namespace Rentador.Vpms
                             {
                                 string calcResult;
                                 
-                                string parenthesisTemp = calcFieldName;
+                                string indexedCalcFieldName = calcFieldName;
                                 if (!string.IsNullOrEmpty(parenthesis))
                                 {
-                                    parenthesisTemp += String.Format(parenthesis, choiceItem.Key);
+                                    indexedCalcFieldName += String.Format(parenthesis, choiceItem.Key);
                                 }
                                 if (System.Text.RegularExpressions.Regex.IsMatch(calcFieldName, vpmsNameConvention, System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                                 {
-                                    calcResult = modelHandler.ComputeVpms(parenthesisTemp);
+                                    calcResult = modelHandler.ComputeVpms(indexedCalcFieldName);
                                 }
                                 else
                                 {
-                                    calcResult = modelHandler.Compute(parenthesisTemp);
+                                    calcResult = modelHandler.Compute(indexedCalcFieldName);
                                 }
                                 // For CHOICE, the result is stored in in_value even when empty.
                                 // For VALUE_FROM_CHOICE, it becomes the content only when

@@ -640,14 +640,14 @@ namespace Rentador.Vpms
 						break;
 
 					case 1:
-                        string message = key.ToString();
+                        string itemKey = key.ToString();
 
                         // Items with an empty key are skipped.
-                        if (message.Length > 0)
+                        if (itemKey.Length > 0)
                         {
                             choiceItemList.Add(new ChoiceItem(key.ToString(), value.ToString()));
 
-                            if (message.Equals(choiceDefaultValue))
+                            if (itemKey.Equals(choiceDefaultValue))
                             {
                                 choiceItemList.DefaultKey = choiceDefaultValue;
                             }
@@ -721,8 +721,6 @@ namespace Rentador.Vpms
         /// </summary>
         protected bool IsRelevantAttributeDirect(string vpmsName, string dependentVpmsName)
         {
-            bool isRelevant = false;
-
             StringBuilder shortMessage = new StringBuilder(bufferSize);
             StringBuilder longMessage = new StringBuilder(bufferSize);
             int returnValue = DllImport_NativeMethods.Available(handler, vpmsName, dependentVpmsName, 
@@ -732,13 +730,12 @@ namespace Rentador.Vpms
 				case 0:
 					this.vpmsError.Clear();
                     this.lastMessage = shortMessage.ToString();
-					return isRelevant;
+					return false;
 
 				case 1:
 					this.vpmsError.Clear();
                     this.lastMessage = shortMessage.ToString();
-					isRelevant = true;
-					return isRelevant;
+					return true;
 
 				case -1:
 					this.vpmsError.Code = (int)VpmsErrorCode.UndefinedModelValue;

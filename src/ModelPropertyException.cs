@@ -13,16 +13,16 @@ namespace Rentador.Vpms
         public ModelPropertyException(ModelProperty undefinedProperty)
             : base()
         {
-            constructor(undefinedProperty);
+            Initialize(undefinedProperty);
         }
 
         public ModelPropertyException(ModelProperty undefinedProperty, string message)
             : base(message)
         {
-            constructor(undefinedProperty);
+            Initialize(undefinedProperty);
         }
 
-        private void constructor(ModelProperty undefinedProperty)
+        private void Initialize(ModelProperty undefinedProperty)
         {
             UndefinedProperty = undefinedProperty;
         }

@@ -4,7 +4,7 @@ namespace Rentador.Vpms
     using System.Xml.Serialization;
 
     /// <summary>
-    /// Error record of the pricing model, serialized with upper-case XML element names; code 0
+    /// Error record of the pricing model, serialized with upper-case XML element names; code None
     /// means no error.
     /// </summary>
     public class VpmsError
@@ -19,7 +19,7 @@ namespace Rentador.Vpms
         public string Message;
 
         public VpmsError()
-            : this(0)
+            : this((int)VpmsErrorCode.None)
         {
         }
 
@@ -47,7 +47,7 @@ namespace Rentador.Vpms
 
         public void Clear()
         {
-            Code = 0;
+            Code = (int)VpmsErrorCode.None;
             Message = string.Empty;
             SourceControlId = string.Empty;
             RefControlId = string.Empty;
@@ -62,7 +62,7 @@ namespace Rentador.Vpms
 
         public bool IsError()
         {
-            return !Code.Equals(0);
+            return !Code.Equals((int)VpmsErrorCode.None);
         }
 
         public static VpmsError Empty
@@ -71,15 +71,15 @@ namespace Rentador.Vpms
             {
                 // A new instance on every read, so callers may mutate the result without affecting
                 // other users of Empty.
-                return new VpmsError(0);
+                return new VpmsError((int)VpmsErrorCode.None);
             }
         }
 
         public override string ToString()
         {
-            // With code 0 only the message is returned, so a non-error can still carry an
+            // With code None only the message is returned, so a non-error can still carry an
             // informational text.
-            return Code == 0 ? Message : string.Format("Code: {0}; Message: \"{1}\"; SourceControlId: \"{2}\"; RefControlId: \"{3}\"", Code, Message, SourceControlId, RefControlId);
+            return Code == (int)VpmsErrorCode.None ? Message : string.Format("Code: {0}; Message: \"{1}\"; SourceControlId: \"{2}\"; RefControlId: \"{3}\"", Code, Message, SourceControlId, RefControlId);
         }
     }
 }

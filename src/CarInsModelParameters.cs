@@ -19,7 +19,7 @@ namespace Rentador.Vpms
         /// The shared description loads first, then the product one: productNum 1 selects Kgfb and
         /// any other value selects Casco. ModelHandler is created only after both loads.
         /// </summary>
-        public CarInsModelParameters(int modelhandler, int productNum)
+        public CarInsModelParameters(int modelHandle, int productNum)
             : base("")
         {
             XmlReader r = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream("Rentador.Vpms.CarInsuranceDescription.xml"));
@@ -28,7 +28,7 @@ namespace Rentador.Vpms
             r = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream("Rentador.Vpms." + (productNum == 1 ? "Kgfb" : "Casco") + "Description.xml"));
             LoadProperties(r);
             r.Close();
-            ModelHandler = new ModelHandler(modelhandler, this);
+            ModelHandler = new ModelHandler(modelHandle, this);
         }
 
         public override string ProductName

@@ -61,11 +61,11 @@ namespace Rentador.Vpms
         /// Adopts an already open session handle instead of loading the model file, so the handle
         /// is not checked here, and Dispose leaves it open for its owner.
         /// </summary>
-        public ModelHandler(int modelhandler, IModelParameters modelParameters)
+        public ModelHandler(int modelHandle, IModelParameters modelParameters)
 		{
 			this.ModelParameters = modelParameters;
             this.vpmsError = VpmsError.Empty;
-            this.handler = modelhandler;
+            this.handler = modelHandle;
 
             modelParameters.InitializeModel();
 		}

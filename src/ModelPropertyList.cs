@@ -6,7 +6,7 @@ using System.Linq;
 namespace Rentador.Vpms
 {
     /// <summary>
-    /// List of ModelPropery objects. It contains functions which create different ModelProperty collection based on the name or type of the properties.
+    /// List of ModelProperty objects. It contains functions which create different ModelProperty collection based on the name or type of the properties.
     /// </summary>
     public class ModelPropertyList : IDisposable, IEnumerable<ModelProperty>
     {
@@ -86,7 +86,7 @@ namespace Rentador.Vpms
         /// If there is no property found then the first element of the list is returned.
         /// </summary>
         /// <param name="propertyType">The type of the property.</param>
-        /// <returns>The invidual property.</returns>
+        /// <returns>The individual property.</returns>
         public ModelProperty GetItem(PropertyType propertyType)
         {
             // Type is a bit set, so any shared bit matches. Find walks the dictionary, whose order

@@ -64,4 +64,4 @@ namespace Rentador.Vpms {
   }
 
 
-} // namespace Vpms
+} // namespace Rentador.Vpms
